@@ -81,11 +81,9 @@ namespace VallaLio.Seed.Validator
         {
             Message = message;
             Code = code;
-            Member = member;
         }
 
         public string Message { get; }
         public string Code { get; }
-        public string Member { get; }
     }
 }
