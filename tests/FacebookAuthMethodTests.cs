@@ -38,12 +38,12 @@ public class FacebookAuthMethodTests
     }
 
     [Fact]
-    public void SignsInByKeyOrCryptoKey()
+    public void SignsInByKeyOnly()
     {
         Link(Key("fb-bob"));
         var user = Link(Key("fb-ana"));
         Assert.Same(user, plugin.AuthUser(Key("fb-ana"), context));
-        Assert.Same(user, plugin.AuthUser(Key(Crypto.GetHash("fb-ana").ToLower(), true), context));
+        Assert.StartsWith("InvalidPassword", Rejected(() => plugin.AuthUser(Key(Crypto.GetHash("fb-ana"), true), context)));
     }
 
     [Fact]
@@ -51,7 +51,7 @@ public class FacebookAuthMethodTests
     {
         var user = Link(Key("fb-ana"));
         Assert.Same(user, plugin.GetUser(Key("fb-ana"), context));
-        Assert.Same(user, plugin.GetUser(Key(Crypto.GetHash("fb-ana"), true), context));
+        Assert.Same(user, plugin.GetUser(Key(Crypto.GetHash("fb-ana").ToLower(), true), context));
     }
 
     [Fact]
@@ -91,6 +91,7 @@ public class FacebookAuthMethodTests
     {
         Link(Key("fb-ana"));
         Assert.EndsWith("Ya existe una cuenta vinculada a este usuario de facebook.", Rejected(() => Link(Key("fb-ana"))));
+        Assert.EndsWith("vinculada a este usuario de facebook.", Rejected(() => Link(Key(Crypto.GetHash("fb-ana"), true), Link(Key("fb-bob")))));
         Assert.EndsWith("la Key de facebook no puede estar vacía", Rejected(() => Link(Key(""))));
     }
 }

@@ -25,18 +25,13 @@ namespace VallaLio.Business.Membership.Domain.AuthMethodContext
         /// <returns>User</returns>
         public User AuthUser(ICollection<AuthAttributeDto> authAttributeData, IDataContext context)
         {
-            var cryptoFacebookKey = authAttributeData.FirstOrDefault(r => r.AttributeCode.Equals(CodeConst.AuthAttribute.CryptoFacebookKey.Code))?.Value;
-            if (cryptoFacebookKey == null)
+            var facebookKey = authAttributeData.FirstOrDefault(r => r.AttributeCode.Equals(CodeConst.AuthAttribute.FacebookKey.Code))?.Value;
+            if (facebookKey == null)
             {
-                var facebookKey = authAttributeData.FirstOrDefault(r => r.AttributeCode.Equals(CodeConst.AuthAttribute.FacebookKey.Code))?.Value;
-                if (facebookKey == null)
-                {
-                    throw new BusinessRulesException("La key no es válida.", "InvalidPassword");
-                }
-
-                cryptoFacebookKey = Crypto.GetHash(facebookKey);
+                throw new BusinessRulesException("La key no es válida.", "InvalidPassword");
             }
 
+            var cryptoFacebookKey = Crypto.GetHash(facebookKey);
             User user = UserByCryptoFacebookKey(cryptoFacebookKey, context);
             if (user == null)
             {
@@ -136,6 +131,10 @@ namespace VallaLio.Business.Membership.Domain.AuthMethodContext
                 {
                     if (oldCryptoFacebookKey.Value != authMethodValue.Value)
                     {
+                        if (UserByCryptoFacebookKey(oldCryptoFacebookKey.Value, context) != null)
+                        {
+                            throw new BusinessRulesException("Ya existe una cuenta vinculada a este usuario de facebook.", "CryptoFacebookKeyCantBeEmpty");
+                        }
                         authMethodValue.Value = oldCryptoFacebookKey.Value;
                     }
                 }
