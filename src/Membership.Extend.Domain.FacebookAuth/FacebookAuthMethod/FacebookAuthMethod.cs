@@ -82,8 +82,8 @@ namespace VallaLio.Business.Membership.Domain.AuthMethodContext
             var oldCryptoFacebookKey = authAttributeData.FirstOrDefault(r => r.AttributeCode.Equals(CodeConst.AuthAttribute.CryptoFacebookKey.Code));
             var invalidItems = new List<InvalidItem>();
 
-            var cryptoFacebbokKey = Crypto.GetHash(facebookKey?.Value);
-            if (UserByCryptoFacebookKey(cryptoFacebbokKey, context) != null)
+            var cryptoFacebookKey = Crypto.GetHash(facebookKey?.Value);
+            if (UserByCryptoFacebookKey(cryptoFacebookKey, context) != null)
             {
                 invalidItems.Add(new InvalidItem("Ya existe una cuenta vinculada a este usuario de facebook.", "CryptoFacebookKeyCantBeEmpty", null));
             }
