@@ -77,7 +77,6 @@ namespace VallaLio.Business.Membership.Domain.AuthMethodContext
         /// <param name="context"></param>
         public void ApplyAuthMethod(ICollection<AuthAttributeDto> authAttributeData, User user, IDataContext context)
         {
-            var userView = context.GetView<User, Guid>();
             var facebookKey = authAttributeData.FirstOrDefault(r => r.AttributeCode.Equals(CodeConst.AuthAttribute.FacebookKey.Code));
             var oldCryptoFacebookKey = authAttributeData.FirstOrDefault(r => r.AttributeCode.Equals(CodeConst.AuthAttribute.CryptoFacebookKey.Code));
             var invalidItems = new List<InvalidItem>();
