@@ -91,7 +91,7 @@ public class FacebookAuthMethodTests
     {
         Link(Key("fb-ana"));
         Assert.EndsWith("Ya existe una cuenta vinculada a este usuario de facebook.", Rejected(() => Link(Key("fb-ana"))));
-        Assert.EndsWith("vinculada a este usuario de facebook.", Rejected(() => Link(Key(Crypto.GetHash("fb-ana"), true), Link(Key("fb-bob")))));
+        Assert.EndsWith("Ya existe una cuenta vinculada a este usuario de facebook.", Rejected(() => Link(Key(Crypto.GetHash("fb-ana"), true), Link(Key("fb-bob")))));
         Assert.EndsWith("la Key de facebook no puede estar vacía", Rejected(() => Link(Key(""))));
     }
 }
